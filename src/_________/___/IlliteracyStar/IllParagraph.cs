@@ -292,6 +292,7 @@ namespace IlliteracyStar
                 lineHeight++;
             }
 
+            lineInfoList.Clear();
             CalulateLineInfo(g, fontText, typesetWidth);
 
             foreach (TextLineInfo txInfo in lineInfoList)
