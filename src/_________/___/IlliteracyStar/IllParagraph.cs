@@ -43,7 +43,7 @@ namespace IlliteracyStar
 
         private RectangleF areaRect = new RectangleF();
         private static float lineDist = 8.0f;
-        private static char[] oSound = new char[] { 'a', 'e', 'i', 'o', 'u' };
+        private static char[] oSound = new char[] { 'a', 'e', 'i', 'o', 'u', 'v', 'ü' };
 
         private float textHeight = 10;
         private float lineHeight = 10;
@@ -69,7 +69,13 @@ namespace IlliteracyStar
 
         private static int GetSoundPos(string strPinyin)
         {
-            return strPinyin.LastIndexOfAny(oSound);
+            // a or e carries the tone, so does o in ou; else the last vowel
+            int nPos = strPinyin.IndexOfAny(new char[] { 'a', 'e' });
+            if (nPos < 0)
+            {
+                nPos = strPinyin.IndexOf("ou");
+            }
+            return (nPos >= 0) ? nPos : strPinyin.LastIndexOfAny(oSound);
         }
 
         #endregion
