@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using System.Zenrebex;
+using System.Balloon;
 using System.Drawing;
 using System.Drawing.Text;
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace System.Zenrebex
+namespace System.Balloon
 {
     class HoverBalloon : IDisposable
     {

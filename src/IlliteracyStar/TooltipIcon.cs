@@ -1,4 +1,4 @@
-namespace System.Zenrebex
+namespace System.Balloon
 {
     // icon beside the title of a balloon tooltip, the wParam of TTM_SETTITLE
     public enum TooltipIcon
