@@ -156,7 +156,7 @@ namespace IlliteracyStar
             }
 
             int yh = (int)paraList.DoTypeset(g, typesetWidth) + topSpace + bottomSpace;
-            if (yh < Convert.ToInt32(Height))
+            if (yh < Height)
             {
                 // reset auto scroll size
                 yh = Height;

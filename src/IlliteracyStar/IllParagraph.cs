@@ -162,7 +162,7 @@ namespace IlliteracyStar
                 {
                     ChineseChar chFormat = new ChineseChar(strText[i]);
                     chnInfo.pyCount = chFormat.PinyinCount;
-                    string strPinyin = chFormat.Pinyins[chnInfo.curPyinIndex].ToString();
+                    string strPinyin = chFormat.Pinyins[chnInfo.curPyinIndex];
                     chnInfo.chSound = strPinyin[strPinyin.Length - 1];
                     chnInfo.chPinyin = strPinyin.Substring(0, strPinyin.Length - 1).ToLower();
                     chnInfo.strockNum = chFormat.StrokeNumber;
