@@ -26,7 +26,7 @@ namespace IlliteracyStar
             this.ResumeLayout(false);
 
         }
-        public bool DisplayStock
+        public bool DisplayStroke
         {
             get;
             set;
@@ -58,7 +58,7 @@ namespace IlliteracyStar
         #region interface
         public DisplayControl()
         {
-            this.DisplayStock = false;
+            this.DisplayStroke = false;
             this.DisplayPinyin = true;
 
             InitializeComponent();
@@ -147,12 +147,12 @@ namespace IlliteracyStar
             if (redo)
             {
                 paraList.RedoNormalTypeset(g, textFont, pybhFont, typesetWidth, 
-                    DisplayStock, DisplayPinyin);
+                    DisplayStroke, DisplayPinyin);
             }
             else
             {
                 paraList.NormalTypeset(g, textFont, pybhFont, typesetWidth,
-                    DisplayStock, DisplayPinyin);
+                    DisplayStroke, DisplayPinyin);
             }
 
             int yh = (int)paraList.DoTypeset(g, typesetWidth) + topSpace + bottomSpace;
@@ -183,7 +183,7 @@ namespace IlliteracyStar
             pe.Graphics.FillRectangle(Brushes.White, 0, 0, Width, Height);
             paraList.Draw(pe.Graphics, textFont, pybhFont,
                 new PointF(AutoScrollPosition.X + leftSpace,
-                    AutoScrollPosition.Y + topSpace), DisplayStock, DisplayPinyin);
+                    AutoScrollPosition.Y + topSpace), DisplayStroke, DisplayPinyin);
         }
 
         #endregion

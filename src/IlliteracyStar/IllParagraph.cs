@@ -15,7 +15,7 @@ namespace IlliteracyStar
 
         class ChineseCharInfo
         {
-            public int strockNum;
+            public int strokeNum;
             public string chPinyin = string.Empty;
             public char chSound = '1';
             public int soundPos;
@@ -165,14 +165,14 @@ namespace IlliteracyStar
                     string strPinyin = chFormat.Pinyins[chnInfo.curPyinIndex];
                     chnInfo.chSound = strPinyin[strPinyin.Length - 1];
                     chnInfo.chPinyin = strPinyin.Substring(0, strPinyin.Length - 1).ToLower();
-                    chnInfo.strockNum = chFormat.StrokeNumber;
+                    chnInfo.strokeNum = chFormat.StrokeNumber;
                     chnInfo.soundPos = GetSoundPos(chnInfo.chPinyin);
 
                     SizeF s2 = MeasureActualTextWidth(g, fontText, chnInfo.chPinyin);
                     chnInfo.pyDispWidth = s2.Width;
 
-                    string strockStr = string.Format("{0}", chnInfo.strockNum);
-                    s2 = MeasureActualTextWidth(g, fontText, strockStr);
+                    string strokeStr = string.Format("{0}", chnInfo.strokeNum);
+                    s2 = MeasureActualTextWidth(g, fontText, strokeStr);
                     chnInfo.bhDispWidth = s2.Width;
                 }
                 catch (NotSupportedException)
@@ -245,7 +245,7 @@ namespace IlliteracyStar
             }
         }
 
-        public void RedoNormalTypeset(Graphics g, Font fontText, Font fontPyBh, float typesetWidth, bool bStrock, bool bPinyin)
+        public void RedoNormalTypeset(Graphics g, Font fontText, Font fontPyBh, float typesetWidth, bool bStroke, bool bPinyin)
         {
             // reset line height
             lineHeight = textHeight;
@@ -257,7 +257,7 @@ namespace IlliteracyStar
             {
                 lineHeight++;
             }
-            if (bStrock)
+            if (bStroke)
             {
                 lineHeight += textHeight / 2f;
             }
@@ -270,7 +270,7 @@ namespace IlliteracyStar
             areaRect.Height = lineInfoList.Count * (lineHeight + lineDist);
         }
 
-        public void NormalTypeset(Graphics g, Font fontText, Font fontPyBh, float typesetWidth, bool bStrock, bool bPinyin)
+        public void NormalTypeset(Graphics g, Font fontText, Font fontPyBh, float typesetWidth, bool bStroke, bool bPinyin)
         {
             string str = (dataText.Length > 0) ? dataText : "国";
             string shortStr = (str.Length > 5) ? str.Substring(0, 5) : str;
@@ -289,7 +289,7 @@ namespace IlliteracyStar
             {
                 lineHeight++;
             }
-            if (bStrock)
+            if (bStroke)
             {
                 lineHeight += textHeight / 2f;
             }
@@ -315,7 +315,7 @@ namespace IlliteracyStar
         #endregion
         #region draw line
 
-        void DrawPinyinBhua(Graphics g, Font fontText, RectangleF rc, int line, string strText, bool bstrock, bool bPinyin)
+        void DrawPinyinBhua(Graphics g, Font fontText, RectangleF rc, int line, string strText, bool bstroke, bool bPinyin)
         {
             TextLineInfo txInfo = lineInfoList[line];
 
@@ -372,23 +372,23 @@ namespace IlliteracyStar
                     }
                 }
 
-                if (txInfo.chnInfoList[j].strockNum > 0)
+                if (txInfo.chnInfoList[j].strokeNum > 0)
                 {
-                    if (bstrock)
+                    if (bstroke)
                     {
                         RectangleF rcBh = rc;
                         float xBh = txInfo.charPosList[j] + txInfo.charWidthList[j] / 2
                             - txInfo.chnInfoList[j].bhDispWidth / 2;
                         float extendHeight = bPinyin ? textHeight / 2 : 1;
                         rcBh.Offset(xBh, fontText.Size / 5 + extendHeight);
-                        string strStrockNum = string.Format("{0}", txInfo.chnInfoList[j].strockNum);
-                        g.DrawString(strStrockNum, fontText, Brushes.Black, rcBh);
+                        string strStrokeNum = string.Format("{0}", txInfo.chnInfoList[j].strokeNum);
+                        g.DrawString(strStrokeNum, fontText, Brushes.Black, rcBh);
                     }
                 }
             }
         }
 
-        void DrawArea(Graphics g, Font fontText, Font fontPyBh, RectangleF rc, int countLine, bool bstrock, bool bPinyin)
+        void DrawArea(Graphics g, Font fontText, Font fontPyBh, RectangleF rc, int countLine, bool bstroke, bool bPinyin)
         {
             PointF pt = rc.Location;
             float yb = textHeight / 2;
@@ -415,11 +415,11 @@ namespace IlliteracyStar
                 g.FillRectangle(Brushes.Azure, rcLine);
 
                 rcLine.Offset(0, yp);
-                float ys = bstrock ? yb : 1;
+                float ys = bstroke ? yb : 1;
                 rcLine.Height = ys;
                 g.FillRectangle(Brushes.LightPink, rcLine);
 
-                DrawPinyinBhua(g, fontPyBh, rcBk, i, str, bstrock, bPinyin);
+                DrawPinyinBhua(g, fontPyBh, rcBk, i, str, bstroke, bPinyin);
 
                 // draw line text
                 PointF ptLine = new PointF(pt.X, pt.Y + yp + ys);
@@ -432,13 +432,13 @@ namespace IlliteracyStar
         #endregion
 
         #region redraw
-        public void Draw(Graphics g, Font fontText, Font fontPyBh, PointF offsetLocal, bool bstrock, bool bPinyin)
+        public void Draw(Graphics g, Font fontText, Font fontPyBh, PointF offsetLocal, bool bstroke, bool bPinyin)
         {
             RectangleF rc = areaRect;
             rc.Offset(Location);
             rc.Offset(offsetLocal);
 
-            DrawArea(g, fontText, fontPyBh, rc, lineInfoList.Count, bstrock, bPinyin);
+            DrawArea(g, fontText, fontPyBh, rc, lineInfoList.Count, bstroke, bPinyin);
         }
         #endregion
     }

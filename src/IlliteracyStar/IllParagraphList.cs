@@ -132,19 +132,19 @@ namespace IlliteracyStar
             }
         }
 
-        public void RedoNormalTypeset(Graphics g, Font textFont, Font fontPyBh, float width, bool bstrock, bool bPinyin)
+        public void RedoNormalTypeset(Graphics g, Font textFont, Font fontPyBh, float width, bool bstroke, bool bPinyin)
         {
             foreach (IllParagraph p in this)
             {
-                p.RedoNormalTypeset(g, textFont, fontPyBh, width, bstrock, bPinyin);
+                p.RedoNormalTypeset(g, textFont, fontPyBh, width, bstroke, bPinyin);
             }
         }
 
-        public void NormalTypeset(Graphics g, Font textFont, Font fontPyBh, float width, bool bstrock, bool bPinyin)
+        public void NormalTypeset(Graphics g, Font textFont, Font fontPyBh, float width, bool bstroke, bool bPinyin)
         {
             foreach (IllParagraph p in this)
             {
-                p.NormalTypeset(g, textFont, fontPyBh, width, bstrock, bPinyin);
+                p.NormalTypeset(g, textFont, fontPyBh, width, bstroke, bPinyin);
             }
         }
 
@@ -174,11 +174,11 @@ namespace IlliteracyStar
             return yh;
         }
 
-        public void Draw(Graphics g, Font fontText, Font fontPyBh, PointF offsetLocal, bool bstrock, bool bPinyin)
+        public void Draw(Graphics g, Font fontText, Font fontPyBh, PointF offsetLocal, bool bstroke, bool bPinyin)
         {
             foreach (IllParagraph p in this)
             {
-                p.Draw(g, fontText, fontPyBh, offsetLocal, bstrock, bPinyin);
+                p.Draw(g, fontText, fontPyBh, offsetLocal, bstroke, bPinyin);
             }
         }
         #endregion

@@ -12,7 +12,7 @@ namespace IlliteracyStar
         private DisplayControl displayControl = new DisplayControl();
         private MenuStrip menuStrip = new MenuStrip();
         private ToolStripMenuItem menuPinyin = new ToolStripMenuItem("拼音");
-        private ToolStripMenuItem menuStock = new ToolStripMenuItem("笔画");
+        private ToolStripMenuItem menuStroke = new ToolStripMenuItem("笔画");
 
         private string[] cmdArgs;
         #endregion
@@ -37,8 +37,8 @@ namespace IlliteracyStar
             ToolStripMenuItem menuDisplay = new ToolStripMenuItem("显示");
             this.menuPinyin.Checked = true;
             this.menuPinyin.Click += new System.EventHandler(this.menuDisplay_Click);
-            this.menuStock.Click += new System.EventHandler(this.menuDisplay_Click);
-            menuDisplay.DropDownItems.AddRange(new ToolStripItem[] { this.menuPinyin, this.menuStock });
+            this.menuStroke.Click += new System.EventHandler(this.menuDisplay_Click);
+            menuDisplay.DropDownItems.AddRange(new ToolStripItem[] { this.menuPinyin, this.menuStroke });
             this.menuStrip.Items.AddRange(new ToolStripItem[] { menuFile, menuDisplay });
             // 
             // displayControl
@@ -96,7 +96,7 @@ namespace IlliteracyStar
             item.Checked = !item.Checked;
 
             displayControl.DisplayPinyin = menuPinyin.Checked;
-            displayControl.DisplayStock = menuStock.Checked;
+            displayControl.DisplayStroke = menuStroke.Checked;
             displayControl.DoTypeset(true);
         }
         #endregion

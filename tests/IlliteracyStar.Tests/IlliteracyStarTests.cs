@@ -56,7 +56,7 @@ public class IlliteracyStarTests : IDisposable
 
         IList lines = (IList)Field(para, "lineInfoList");
         string[] infos = ((IList)Field(lines[0], "chnInfoList")).Cast<object>()
-            .Select(i => string.Format("{0}{1} {2} {3} {4}", Field(i, "chPinyin"), Field(i, "chSound"), Field(i, "pyCount"), Field(i, "strockNum"), Field(i, "soundPos")))
+            .Select(i => string.Format("{0}{1} {2} {3} {4}", Field(i, "chPinyin"), Field(i, "chSound"), Field(i, "pyCount"), Field(i, "strokeNum"), Field(i, "soundPos")))
             .ToArray();
         Assert.Equal(new[] { "guo2 1 8 2", "hao3 2 6 1", "le5 3 2 1", "1 1 0 0", "1 1 0 0", "hou4 1 6 1", "lü4 2 11 1" }, infos);
     }
